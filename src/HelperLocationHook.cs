@@ -287,9 +287,9 @@ namespace RecognizeMoney
             Thread.Sleep(100);
 
             System.Diagnostics.ProcessStartInfo info = new ProcessStartInfo();
-            info.FileName = this.hookFileName;
-            // With shell execution, the default here, the relative hookFileName is looked up in
-            // this directory.
+            // A full path: Mono's shell execution looks a relative name up in the current
+            // directory, not in WorkingDirectory, where the hook reads 位挂.txt.
+            info.FileName = Path.Combine(GlobalMemory.AppLocationhook, this.hookFileName);
             info.WorkingDirectory = GlobalMemory.AppLocationhook;
 
             // Arguments are '|'-separated: the pid and the location type, plus left, top, right

@@ -4,10 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using CommonHelper;
-using LogFileHelper;
 using System.Threading;
 using GlobalParams;
-using M_Model.Models;
 using M_Model;
 using Hulu;
 

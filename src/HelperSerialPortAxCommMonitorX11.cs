@@ -5,11 +5,9 @@ using System.Windows.Forms;
 using GlobalParams;
 using System.Drawing;
 using System.ComponentModel;
-using Welbeno;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
 using System.IO;
-using LogFileHelper;
 using CommonHelper;
 namespace RecognizeMoney
 {
@@ -21,7 +19,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 接收数据正则表达式分组过滤条件
         /// </summary>
-        string GroupKey = "";
+        string GroupKey = GlobalStatic.Ins.LedSerialPortMoneyReg;
         /// <summary>
         /// 监控设备
         /// </summary>

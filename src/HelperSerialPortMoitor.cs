@@ -43,6 +43,7 @@ namespace RecognizeMoney
             {
                 _tickcount = Environment.TickCount;
 
+                lock (serialbytes)
                 for (int i=0;i<x.Length;i++)
                 {
                     // A non-byte element throws InvalidCastException, which is logged below; bytes
