@@ -90,7 +90,8 @@ namespace RecognizeMoney
             threadClildCurrentOrderWnd = new Thread(new ThreadStart(() =>
                 {
                     int nStart = Environment.TickCount;
-                    while (!Exit)
+                    // A thread that a later StartService has replaced ends too.
+                    while (!Exit && threadClildCurrentOrderWnd == Thread.CurrentThread)
                     {
                         // Less than 100 ms has passed since the last run. The 20 ms naps keep the
                         // wake-up close to the interval and let Exit be seen quickly.
@@ -102,7 +103,8 @@ namespace RecognizeMoney
                         nStart = Environment.TickCount;
                         // With no subscribers the window scan is skipped, but the timing carries
                         // on.
-                        if (recHandle == null)
+                        RecognizeHandle handle = recHandle;
+                        if (handle == null)
                             continue;
 
                         // Reset every tick, so subscribers get 0 when the hook window or an order
@@ -149,8 +151,13 @@ namespace RecognizeMoney
                         }
                         catch { }
                         // Called on this background thread every 100 ms, even with 0, so Windows
-                        // Forms subscribers must marshal to the UI thread themselves.
-                        recHandle(money, this);
+                        // Forms subscribers must marshal to the UI thread themselves. A subscriber's
+                        // exception is dropped.
+                        try
+                        {
+                            handle(money, this);
+                        }
+                        catch { }
                     }
                 }
                     ));
@@ -306,8 +313,15 @@ namespace RecognizeMoney
                    + GlobalStatic.Ins.LocationBottom.ToString();
 
             // A null from Process.Start means no new process was started, and it counts as a
-            // failure.
-            return System.Diagnostics.Process.Start(info) != null;
+            // failure, as does an executable that is missing or cannot be started.
+            try
+            {
+                return System.Diagnostics.Process.Start(info) != null;
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         public static int GetErpPid()
@@ -393,7 +407,8 @@ namespace RecognizeMoney
         public void StopService()
         {
             // The loops check Exit at least every 20 ms, so the 100 ms wait lets them leave. Only
-            // threadMain is aborted; the order-window thread ends on Exit alone.
+            // threadMain is aborted; the order-window thread ends on Exit, or when StartService
+            // replaces it.
             Exit = true;
             Thread.Sleep(100);
             if (threadMain != null)

@@ -132,6 +132,7 @@ namespace RecognizeMoney
                         UseShellExecute = false,
                     };
                     TmpP.Start();
+                    TmpP.Dispose();
                     // Wait before checking again so the new process shows up and is not started
                     // twice.
                     System.Threading.Thread.Sleep(5000);

@@ -109,8 +109,10 @@ namespace RecognizeMoney
                         LogHelper.Log.Fatal("启动ocxcfg.blat工具异常", ex2);
                     }
                     dec.Controls.Remove(axCCommMonitorX);
+                    this.axCCommMonitorX.OnMonitor -= new AxCommMonitorX11.ICommMonitorXEvents_OnMonitorEventHandler(this.axCCommMonitorX_OnMonitorBillPutAndCoin);
                     // The retry passes false, so the fallback runs at most once. The control is
-                    // removed first so the retry does not add it to the form twice.
+                    // removed and its handler detached first so the retry does not add either
+                    // twice.
                     StartService(false);
                 }
             }

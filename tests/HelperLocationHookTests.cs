@@ -107,6 +107,19 @@ namespace RecognizeMoney.Tests
         }
 
         [Fact]
+        public void ASubscriberThatThrows_DoesNotEndTheReports()
+        {
+            int calls = 0;
+            recognizer.RecognizeEvent += (money, sender) =>
+            {
+                if (Interlocked.Increment(ref calls) == 1)
+                    throw new InvalidOperationException();
+            };
+            recognizer.StartService();
+            Assert.True(TestSupport.WaitUntil(() => calls > 1));
+        }
+
+        [Fact]
         public void StartService_ForGS60_CopiesTheAddMoneyWindowFiles()
         {
             string appStartPath = GlobalMemory.AppStartPath;
