@@ -32,7 +32,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 当前下单窗口子线程
         /// </summary>
-        Thread threadClildCurrentOrderWnd;
+        Thread threadChildCurrentOrderWnd;
         /// <summary>
         /// 是否退出
         /// </summary>
@@ -87,11 +87,11 @@ namespace RecognizeMoney
             Exit = IsLocationWebWork = false;
 
             #region  当前下单窗口子线程
-            threadClildCurrentOrderWnd = new Thread(new ThreadStart(() =>
+            threadChildCurrentOrderWnd = new Thread(new ThreadStart(() =>
                 {
                     int nStart = Environment.TickCount;
                     // A thread that a later StartService has replaced ends too.
-                    while (!Exit && threadClildCurrentOrderWnd == Thread.CurrentThread)
+                    while (!Exit && threadChildCurrentOrderWnd == Thread.CurrentThread)
                     {
                         // Less than 100 ms has passed since the last run. The 20 ms naps keep the
                         // wake-up close to the interval and let Exit be seen quickly.
@@ -161,8 +161,8 @@ namespace RecognizeMoney
                     }
                 }
                     ));
-            threadClildCurrentOrderWnd.Priority = ThreadPriority.Highest;
-            threadClildCurrentOrderWnd.Start();
+            threadChildCurrentOrderWnd.Priority = ThreadPriority.Highest;
+            threadChildCurrentOrderWnd.Start();
             #endregion
 
             #region 窗口激活定位线程
@@ -258,10 +258,10 @@ namespace RecognizeMoney
                 // Names compare case-insensitively with any ".exe" dropped, so "位挂.exe" matches
                 // the process name "位挂". Every process with that name is killed, whoever started
                 // it.
-                string storage = this.hookFileName.ToLower();
-                if (storage.EndsWith(".exe"))
+                string hookProcessName = this.hookFileName.ToLower();
+                if (hookProcessName.EndsWith(".exe"))
                 {
-                    storage = storage.Substring(0, storage.Length - 4);
+                    hookProcessName = hookProcessName.Substring(0, hookProcessName.Length - 4);
                 }
 
                 Process[] processes = Process.GetProcesses();
@@ -273,7 +273,7 @@ namespace RecognizeMoney
                     {
                         process_name = process_name.Substring(0, process_name.Length - 4);
                     }
-                    if (process_name == storage)
+                    if (process_name == hookProcessName)
                     {
                         process.Kill();
                     }

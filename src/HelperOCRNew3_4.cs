@@ -30,26 +30,26 @@ namespace RecognizeMoney
             {
                 // Lock-free add: if another thread changed the delegate between the read and the
                 // swap, CompareExchange returns the newer value and the loop combines again.
-                RecognizeHandle eh2, eh = _RecognizeEvent;
+                RecognizeHandle original, current = _RecognizeEvent;
                 do
                 {
-                    eh2 = eh;
-                    RecognizeHandle eh3 = (RecognizeHandle)Delegate.Combine(eh2, value);
-                    eh = System.Threading.Interlocked.CompareExchange(ref _RecognizeEvent, eh3, eh2);
+                    original = current;
+                    RecognizeHandle updated = (RecognizeHandle)Delegate.Combine(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _RecognizeEvent, updated, original);
                 }
-                while (eh != eh2);
+                while (current != original);
             }
             remove
             {
                 // Same retry loop as add, so a concurrent add or remove is never lost.
-                RecognizeHandle eh2, eh = _RecognizeEvent;
+                RecognizeHandle original, current = _RecognizeEvent;
                 do
                 {
-                    eh2 = eh;
-                    RecognizeHandle eh3 = (RecognizeHandle)Delegate.Remove(eh2, value);
-                    eh = System.Threading.Interlocked.CompareExchange(ref _RecognizeEvent, eh3, eh2);
+                    original = current;
+                    RecognizeHandle updated = (RecognizeHandle)Delegate.Remove(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _RecognizeEvent, updated, original);
                 }
-                while (eh != eh2);
+                while (current != original);
             }
         }
 
@@ -122,8 +122,8 @@ namespace RecognizeMoney
                         System.Threading.Thread.Sleep(500);
                         continue;
                     }
-                    Process TmpP = new Process();
-                    TmpP.StartInfo = new ProcessStartInfo()
+                    Process ocrProcess = new Process();
+                    ocrProcess.StartInfo = new ProcessStartInfo()
                     {
                         FileName = fi.Name,
                         WorkingDirectory = fi.DirectoryName,
@@ -131,8 +131,8 @@ namespace RecognizeMoney
                         WindowStyle = ProcessWindowStyle.Hidden,
                         UseShellExecute = false,
                     };
-                    TmpP.Start();
-                    TmpP.Dispose();
+                    ocrProcess.Start();
+                    ocrProcess.Dispose();
                     // Wait before checking again so the new process shows up and is not started
                     // twice.
                     System.Threading.Thread.Sleep(5000);

@@ -31,7 +31,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 容器
         /// </summary>
-        private Control dec = null;
+        private Control container = null;
         /// <summary>
         /// 监控是否已启动
         /// </summary>
@@ -57,7 +57,7 @@ namespace RecognizeMoney
         public HelperSerialPortAxCommMonitorX11()
         {
             // This hidden Form is the container the ActiveX control is added to in StartService.
-            dec = new Form();
+            container = new Form();
             axCCommMonitorX = new AxCommMonitorX11.AxCCommMonitorX();
             StartService(true);
             LogHelper.Log.Info("start startMonitor：");
@@ -78,8 +78,8 @@ namespace RecognizeMoney
                 axCCommMonitorX.Name = "axCCommMonitorX";
                 axCCommMonitorX.Size = new System.Drawing.Size(1, 1);
                 this.axCCommMonitorX.OnMonitor += new AxCommMonitorX11.ICommMonitorXEvents_OnMonitorEventHandler(this.axCCommMonitorX_OnMonitorBillPutAndCoin);
-                dec.Controls.Add(axCCommMonitorX);
-                dec.ResumeLayout(false);
+                container.Controls.Add(axCCommMonitorX);
+                container.ResumeLayout(false);
                 init.EndInit();
                 LogHelper.Log.Info((tryBackup ? "" : "执行备用方法") + "InitIOProcessController成功");
             }
@@ -93,9 +93,9 @@ namespace RecognizeMoney
                         // The fallback writes one line, OCX="<AppStartPath>\Monitor.exe", to
                         // ocxcfg.blat and waits for it to exit. If this step fails, it is only
                         // logged and the retry still runs.
-                        string str = GlobalParams.GlobalMemory.AppStartPath;
-                        string path = Path.Combine(str, "Monitor.exe");
-                        string cmdPath = Path.Combine(str, "ocxcfg.blat");
+                        string appStartPath = GlobalParams.GlobalMemory.AppStartPath;
+                        string path = Path.Combine(appStartPath, "Monitor.exe");
+                        string cmdPath = Path.Combine(appStartPath, "ocxcfg.blat");
                         StringBuilder conf = new StringBuilder();
                         conf.AppendLine(string.Format("OCX=\"{0}\"", path));
 
@@ -108,7 +108,7 @@ namespace RecognizeMoney
                     {
                         LogHelper.Log.Fatal("启动ocxcfg.blat工具异常", ex2);
                     }
-                    dec.Controls.Remove(axCCommMonitorX);
+                    container.Controls.Remove(axCCommMonitorX);
                     this.axCCommMonitorX.OnMonitor -= new AxCommMonitorX11.ICommMonitorXEvents_OnMonitorEventHandler(this.axCCommMonitorX_OnMonitorBillPutAndCoin);
                     // The retry passes false, so the fallback runs at most once. The control is
                     // removed and its handler detached first so the retry does not add either
@@ -253,7 +253,7 @@ namespace RecognizeMoney
                 if (axCCommMonitorX != null)
                 {
                     axCCommMonitorX.StopMonitor();
-                    dec.Controls.Remove(axCCommMonitorX);
+                    container.Controls.Remove(axCCommMonitorX);
                     axCCommMonitorX.Dispose();
                     // Setting the field to null makes a second StopService do nothing. A later
                     // StartMonitor then throws, and the exception is caught and logged.

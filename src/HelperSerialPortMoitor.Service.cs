@@ -16,7 +16,7 @@ namespace RecognizeMoney
         {
             try
             {
-                serailReg = GlobalStatic.Ins.LedSerialPortMoneyReg;
+                serialReg = GlobalStatic.Ins.LedSerialPortMoneyReg;
                 monitor = new SerialMonitorClass();
                 monitor.InstallLicenseInMemory(Convert.FromBase64String(licenseKey));
                 PortMonitoring = monitor.Connect(monitor.Devices.First(d => d.Name == GlobalStatic.Ins.LedSerialPortMoney));
@@ -31,7 +31,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 端口PortTimeOut毫秒没有新数据后，识别收到的数据
         /// </summary>
-        private void t1(object state)
+        private void RecognizeBufferedBytes(object state)
         {
             string text;
             lock (serialbytes)
@@ -41,7 +41,7 @@ namespace RecognizeMoney
                 text = Encoding.GetEncoding("GB18030").GetString(serialbytes.ToArray());
                 serialbytes.Clear();
             }
-            var mc = Regex.Matches(text, serailReg);
+            var mc = Regex.Matches(text, serialReg);
             if (mc.Count > 0 && RecognizeEvent != null)
             {
                 decimal _money = decimal.TryParse(mc[mc.Count - 1].Groups["money"].Value, out _money) ? _money : decimal.MinValue;

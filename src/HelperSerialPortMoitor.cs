@@ -29,7 +29,7 @@ namespace RecognizeMoney
 
         private Timer timer = null;// 消除错误数据
 
-        private string serailReg = string.Empty;
+        private string serialReg = string.Empty;
         private int PortTimeOut = 0;
         private List<comm> commlist;
 
@@ -37,24 +37,24 @@ namespace RecognizeMoney
         /// <summary>
         /// 开启
         /// </summary>
-        private void  MonitorSerialPort(DateTime o ,Array x)
+        private void  MonitorSerialPort(DateTime time ,Array data)
         {
             try
             {
                 _tickcount = Environment.TickCount;
 
                 lock (serialbytes)
-                for (int i=0;i<x.Length;i++)
+                for (int i=0;i<data.Length;i++)
                 {
                     // A non-byte element throws InvalidCastException, which is logged below; bytes
                     // added before it stay in the list.
-                    serialbytes.Add((byte)x.GetValue(i));
+                    serialbytes.Add((byte)data.GetValue(i));
                 }
                 if (timer == null)
                 { 
                     // Created only on the first call, firing after 1 ms and then every 1 ms; later
                     // calls only append to serialbytes.
-                    timer = new Timer(t1, null, 1, 1); 
+                    timer = new Timer(RecognizeBufferedBytes, null, 1, 1); 
                 }
             }catch(Exception ex)
             {
@@ -101,16 +101,16 @@ namespace RecognizeMoney
                 serialMonitor.InstallLicenseInMemory(Convert.FromBase64String(licenseKey));
                 foreach (Device device in serialMonitor.Devices)
                 {
-                    var mm = new comm(serialMonitor,device);
+                    var port = new comm(serialMonitor,device);
                     // Passes each port's write event and amount on to this class's listeners; with
                     // no listener it is dropped.
-                    mm.OnWriteSerialPortEvent+=(string o,double _money)=>
+                    port.OnWriteSerialPortEvent+=(string portName,double _money)=>
                         {
                             if (OnWriteSerialPortEvent != null)
-                                  OnWriteSerialPortEvent(o, _money);
+                                  OnWriteSerialPortEvent(portName, _money);
                         };
                     // Each call adds one entry per device without clearing earlier entries.
-                    commlist.Add(mm);
+                    commlist.Add(port);
                 }
               
             }
@@ -128,7 +128,7 @@ namespace RecognizeMoney
             oldAlarmPort = "";    //对象创建时 ,报警端口清空
             PortTimeOut = 20;
 
-            serailReg = "";  
+            serialReg = "";  
 
             noInit = true;
             _tickcount = Environment.TickCount;
