@@ -82,8 +82,7 @@ namespace RecognizeMoney
                             if (_RecognizeEvent == null) continue;
                             try
                             {
-                                IntPtr hwnd = IntPtr.Zero;
-                                hwnd = WinAPI.FindWindow(null, "D11311");
+                                IntPtr hwnd = WinAPI.FindWindow(null, "D11311");
                                 // Helper window not open yet; try again next interval.
                                 if (hwnd == IntPtr.Zero) continue;
                                 List<IntPtr> wndLst = WinAPI.EnumChildWindows(hwnd);

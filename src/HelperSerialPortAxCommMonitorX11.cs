@@ -175,7 +175,7 @@ namespace RecognizeMoney
             try
             {
                 byte[] receData = null;
-                string temp = "";
+                string text = "";
                 if (e.dwSize > 0)//接收到的数据的总和
                 {
                     if (e.dwCtrlCode == 3 || e.dwCtrlCode == 4)
@@ -204,11 +204,11 @@ namespace RecognizeMoney
                                 return;
                             }
                         }
-                        temp = (System.Text.Encoding.GetEncoding("GB18030").GetString(receData));
+                        text = System.Text.Encoding.GetEncoding("GB18030").GetString(receData);
                     }
                 }
                 // Only control code 4 is passed on. Code 3 is logged and decoded but goes no
-                // further. If dwSize is 0, temp stays "" and an empty string is still forwarded or
+                // further. If dwSize is 0, text stays "" and an empty string is still forwarded or
                 // matched.
                 if (e.dwCtrlCode == 4)
                 {
@@ -216,11 +216,11 @@ namespace RecognizeMoney
                     // is never raised.
                     if (onWriteSerialPortEvent != null)
                     {
-                        onWriteSerialPortEvent(e.sPortName, temp);
+                        onWriteSerialPortEvent(e.sPortName, text);
                     }
                     else
                     {
-                        var mc = Regex.Matches(temp, GroupKey);
+                        var mc = Regex.Matches(text, GroupKey);
                         if (mc.Count > 0)
                         {
                             // The last match wins. If the pattern has no "money" group or its text
@@ -306,9 +306,7 @@ namespace RecognizeMoney
                 string[] serialPorts = SerialPort.GetPortNames();
                 for (int i = 0; i < serialPorts.Length; i++)
                 {
-                    string sp = "";
-                    sp = serialPorts[i];
-                    _port += sp + ";";
+                    _port += serialPorts[i] + ";";
                 }
                 if (string.IsNullOrWhiteSpace(_port))
                 {
